@@ -239,6 +239,7 @@ namespace Service.MapGeneration
 									// Failing is not an option, arbitrarily select the points that were reverse queried and continue
 									if (noMorePoints) { // All points in our immediate vicinity were visited! Search broadly!
 										Debug.LogWarning("No valid next point for the outline was found and all points were considered. Aborting");
+										if (debugPositions != null) { RecordDebugPositions(debugPositions, candidateVerticesList); }
 										return false;
 									}
 
@@ -284,6 +285,7 @@ namespace Service.MapGeneration
 					// Select and backtrack to next interesting point to continue the outline from
 					if (noMorePoints) { // All points in our immediate vicinity were visited! Search broadly!
 						Debug.LogWarning("No valid next point for the outline was found and all points were considered. Aborting");
+						if (debugPositions != null) { RecordDebugPositions(debugPositions, candidateVerticesList); }
 						return false;
 					}
 

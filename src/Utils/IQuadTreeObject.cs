@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Utils
+{
+	public interface IQuadTreeObject
+	{
+		Vector2 QuadTreePosition { get; }
+	}
+}

@@ -1,0 +1,24 @@
+// Stand-in for the Unity engine's Debug log: each call writes one line to standard error.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		public static void LogError(object message) {
+			Console.Error.WriteLine("Error: " + message);
+		}
+
+		public static void LogWarning(object message) {
+			Console.Error.WriteLine("Warning: " + message);
+		}
+
+		public static void LogErrorFormat(string format, params object[] args) {
+			LogError(string.Format(format, args));
+		}
+
+		public static void LogWarningFormat(string format, params object[] args) {
+			LogWarning(string.Format(format, args));
+		}
+	}
+}
